@@ -1,0 +1,7 @@
+public enum AttachState
+{
+	None,
+	Aligning,
+	AligningAndMoving,
+	Moving,
+}

@@ -1,0 +1,7 @@
+public enum JumpState
+{
+	None,
+	TakeOff,
+	MidAir,
+	Landing,
+}
