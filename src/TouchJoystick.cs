@@ -183,8 +183,8 @@ public class TouchJoystick : MonoBehaviourExt, IPointerDownHandler, IPointerUpHa
 			// is inside the rect.
 			if(!ContainsPoint(eventData) )
 				return;
-			RecenterPosition( Background.transform, Joystick.transform );
 			SyncVirtualAxis( Background.transform, Joystick.transform );
+			RecenterPosition( Background.transform, Joystick.transform );
 		}
 	}
 
@@ -198,8 +198,8 @@ public class TouchJoystick : MonoBehaviourExt, IPointerDownHandler, IPointerUpHa
 			UpdatePosition( Joystick.transform, eventData.position );
 			if(!ContainsPoint(eventData) )
 				return;
-			RecenterPosition( Background.transform, Joystick.transform );
 			SyncVirtualAxis( Background.transform, Joystick.transform );
+			RecenterPosition( Background.transform, Joystick.transform );
 		}
 	}
 

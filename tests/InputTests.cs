@@ -1,5 +1,5 @@
 using UnityEngine;
-using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class InputTests : SceneTest
@@ -19,6 +19,92 @@ public class InputTests : SceneTest
 		Assert.Equal(1f, VirtualInput.GetAxisValue("MoveHorizontal"));
 
 		VirtualInput.UnregisterAxis(touch);
+	}
+
+	static TouchJoystick Joystick()
+	{
+		var go = new GameObject("TouchJoystick", typeof(RectTransform));
+		((RectTransform)go.transform).sizeDelta = new Vector2(1000, 1000);
+		go.SetActive(false);
+		var stick = go.AddComponent<TouchJoystick>();
+		stick.NameXAxis = "MoveHorizontal";
+		stick.NameYAxis = "MoveVertical";
+		stick.NameAction = "Jump";
+		stick.Background = new GameObject("Background", typeof(RectTransform));
+		stick.Joystick = new GameObject("Knob", typeof(RectTransform));
+		go.SetActive(true);
+		return stick;
+	}
+
+	static PointerEventData At(float x, float y)
+	{
+		return new PointerEventData { position = new Vector2(x, y) };
+	}
+
+	static void Press(TouchJoystick stick, float x, float y)
+	{
+		stick.OnPointerDown(At(x, y));
+		stick.OnInitializePotentialDrag(At(x, y));
+	}
+
+	static Vector2 Axes()
+	{
+		return new Vector2(VirtualInput.GetAxisValue("MoveHorizontal"), VirtualInput.GetAxisValue("MoveVertical"));
+	}
+
+	[Fact]
+	public void J2_TouchJoystickDragSetsAxesAndTapPressesItsButtonOnce()
+	{
+		TouchJoystick stick = Joystick();
+		Press(stick, 100, 100);
+		Assert.Equal(new Vector3(100, 100, 0), stick.Background.transform.position);
+		stick.OnBeginDrag(At(150, 100));
+		Assert.Equal(new Vector2(0.5f, 0), Axes());
+		stick.OnDrag(At(220, 260));
+		Assert.Equal(new Vector2(0.6f, 0.8f), Axes());
+		stick.OnPointerUp(At(220, 260));
+		stick.OnEndDrag(At(220, 260));
+		Assert.Equal(Vector2.zero, Axes());
+
+		Press(stick, 0, 0);
+		stick.OnPointerUp(At(0, 0));
+		stick.OnPointerClick(At(0, 0));
+		int presses = 0;
+		for (int frame = 0; frame < 4; ++frame)
+		{
+			Host.Step();
+			presses += VirtualInput.GetButtonDown("jump") ? 1 : 0;
+		}
+		Assert.Equal(1, presses);
+	}
+
+	[Fact]
+	public void TouchJoystickBackgroundTrailsWithinRecenterDistance()
+	{
+		TouchJoystick stick = Joystick();
+		Press(stick, 100, 0);
+		stick.OnBeginDrag(At(250, 0));
+		Assert.Equal(new Vector3(150, 0, 0), stick.Background.transform.position);
+		stick.OnDrag(At(200, -30));
+		Assert.Equal(new Vector3(150, 0, 0), stick.Background.transform.position);
+		Assert.Equal(new Vector2(0.5f, -0.3f), Axes());
+		stick.OnPointerUp(At(200, -30));
+		stick.OnEndDrag(At(200, -30));
+	}
+
+	[Fact]
+	public void J3_TouchButtonIsDownWhileHeld()
+	{
+		var go = new GameObject("TouchButton");
+		go.SetActive(false);
+		var button = go.AddComponent<TouchButton>();
+		button.NameAction = "Fire";
+		go.SetActive(true);
+
+		button.OnPointerDown(At(0, 0));
+		Assert.True(VirtualInput.GetButtonDown("fire"));
+		button.OnPointerUp(At(0, 0));
+		Assert.False(VirtualInput.GetButtonDown("fire"));
 	}
 
 	void PressDashCombo(PlayerBaseController player, int gapFrames)
