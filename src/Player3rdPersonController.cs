@@ -89,7 +89,7 @@ public class Player3rdPersonController : PlayerBaseController {
             UpdateAttachVelocity3d( out applyGravity );
         }
 
-        if ( !IsAttached() ) {
+        if ( !IsAttached() && KnockbackTime <= Time.fixedTime ) {
             // You do not want to allow air-control in a majority of games
             if ( Grounded || EnableAirAcceleration ) {
                 Vector3 newVelocity = CalculateUpdatedVelocity( VelocityFlags.DisableY );

@@ -70,7 +70,7 @@ public class PlayerIsometricController : PlayerBaseController
 
         // This is checked again rather than using else, because UpdateAttachVelocity3d may have
         // detached in this same step.
-        if (!IsAttached())
+        if (!IsAttached() && KnockbackTime <= Time.fixedTime)
         {
             if (Grounded || EnableAirAcceleration)
             {

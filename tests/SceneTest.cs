@@ -61,12 +61,16 @@ public abstract class SceneTest : IDisposable
 
 	/// <summary>
 	/// Frames of the engine; a character at or below y = 0 is kept on the ground and sent an
-	/// upward contact, as the engine's physics would.
+	/// upward contact, as the engine's physics would; touching sends what else it touches.
 	/// </summary>
-	protected void Step(PlayerBaseController player, int frames = 1)
+	protected void Step(PlayerBaseController player, int frames = 1, Action touching = null)
 	{
 		for (int frame = 0; frame < frames; ++frame)
-			Host.Step(() => StandOnGround(player));
+			Host.Step(() =>
+			{
+				StandOnGround(player);
+				touching?.Invoke();
+			});
 	}
 
 	void StandOnGround(PlayerBaseController player)
