@@ -14,6 +14,26 @@ public class ClimbTests : SceneTest
 		return path;
 	}
 
+	/// <summary>
+	/// Holds W beside the path: the player attaches, is pulled onto the path and climbs at
+	/// ClimbSpeed until it is knocked off past the top.
+	/// </summary>
+	void ClimbToTheTop(PlayerBaseController player, Action inTrigger, Func<float> verticalSpeed)
+	{
+		Key(KeyCode.W, true);
+		Step(player, 2, inTrigger);
+		Assert.Equal("Attached: Aligning", player.AttachStateText.text);
+
+		Step(player, 10, inTrigger);
+		Assert.True(Math.Abs(player.transform.position.x) < player.AlignCutoffDist);
+		Assert.Equal(player.ClimbSpeed, verticalSpeed(), 3);
+
+		while (player.IsAttached())
+			Step(player, 1, inTrigger);
+		Assert.True(player.transform.position.y > 4.5f);
+		Assert.True(player.IsInputDisabled);
+	}
+
 	[Fact]
 	public void J9_PlayerAttachesClimbsAndIsKnockedOffPastTheTop()
 	{
@@ -21,19 +41,8 @@ public class ClimbTests : SceneTest
 		var player = Character<Player1stPersonController>(new Vector3(1, 0, 0));
 		Rigidbody body = player.GetComponent<Rigidbody>();
 		Action inTrigger = () => path.gameObject.SendMessage("OnTriggerStay", player.GetComponent<BoxCollider>());
-		Key(KeyCode.W, true);
-		Step(player, 2, inTrigger);
-		Assert.Equal("Attached: Aligning", player.AttachStateText.text);
-
-		Step(player, 10, inTrigger);
-		Assert.True(Math.Abs(player.transform.position.x) < player.AlignCutoffDist);
-		Assert.Equal(player.ClimbSpeed, body.velocity.y, 3);
-
-		while (player.IsAttached())
-			Step(player, 1, inTrigger);
-		Assert.True(player.transform.position.y > 4.5f);
+		ClimbToTheTop(player, inTrigger, () => body.velocity.y);
 		Assert.Equal(new Vector3(0, 10, 15), body.velocity);
-		Assert.True(player.IsInputDisabled);
 
 		// Not grabbed again within half a second.
 		Step(player, 20, inTrigger);
@@ -50,18 +59,7 @@ public class ClimbTests : SceneTest
 		var player = Character<PlayerPlatform2dController>(new Vector3(1, 0, 3));
 		Rigidbody2D body = player.GetComponent<Rigidbody2D>();
 		Action inTrigger = () => path.gameObject.SendMessage("OnTriggerStay2D", player.GetComponent<BoxCollider2D>());
-		Key(KeyCode.W, true);
-		Step(player, 2, inTrigger);
-		Assert.Equal("Attached: Aligning", player.AttachStateText.text);
-
-		Step(player, 10, inTrigger);
-		Assert.True(Math.Abs(player.transform.position.x) < player.AlignCutoffDist);
-		Assert.Equal(player.ClimbSpeed, body.velocity.y, 3);
-
-		while (player.IsAttached())
-			Step(player, 1, inTrigger);
-		Assert.True(player.transform.position.y > 4.5f);
+		ClimbToTheTop(player, inTrigger, () => body.velocity.y);
 		Assert.Equal(new Vector2(0, 10), body.velocity);
-		Assert.True(player.IsInputDisabled);
 	}
 }
