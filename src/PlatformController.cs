@@ -295,11 +295,12 @@ public class PlatformController : MonoBehaviourExt {
         Quaternion pathDir = Quaternion.identity;
         float dist = float.MaxValue;
         float delta = 0;
-        for ( int idx = 1; idx < wsPathPoints.Length; ++idx ) {
+        // With Loop the closing segment from the last point back to the first is searched too.
+        for ( int idx = 1; idx < wsPathPoints.Length + ( Loop ? 1 : 0 ); ++idx ) {
             Vector3 lhs = wsPathPoints[idx - 1].Position;
 
             Vector3 p = currentWSPos - lhs;
-            Vector3 v = wsPathPoints[idx].Position - lhs;
+            Vector3 v = wsPathPoints[idx % wsPathPoints.Length].Position - lhs;
 
             // A segment with two equal points gives a zero sqrMagnitude here.
             float t = Vector3.Dot( p, v ) / v.sqrMagnitude;
@@ -310,7 +311,7 @@ public class PlatformController : MonoBehaviourExt {
             float newDist = Vector3.Distance( p, currentWSPos );
             if ( newDist < dist ) {
                 dist = newDist;
-                pathDir = Quaternion.Lerp( Quaternion.Euler( wsPathPoints[idx-1].Rotation ), Quaternion.Euler( wsPathPoints[idx].Rotation ), t );
+                pathDir = Quaternion.Lerp( Quaternion.Euler( wsPathPoints[idx-1].Rotation ), Quaternion.Euler( wsPathPoints[idx % wsPathPoints.Length].Rotation ), t );
                 closestWSPointOnPath = p;
                 delta = t;
             }

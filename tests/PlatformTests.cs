@@ -64,4 +64,23 @@ public class PlatformTests : SceneTest
 		Assert.Equal(new Vector3(0, 2, 0), go.transform.position);
 		Assert.Equal(new Vector3(0, 2, 0), rider.transform.position);
 	}
+
+	[Fact]
+	public void LoopingPlatformComesBackAlongItsClosingLeg()
+	{
+		var go = new GameObject("Platform", typeof(Rigidbody));
+		go.transform.position = new Vector3(0, 1, 0);
+		Platform(go, Vector3.zero, new Vector3(4, 0, 0), new Vector3(4, 3, 0)).Loop = true;
+		for (int frame = 0; frame < 36; ++frame)
+			Host.Step();
+		Assert.Equal(new Vector3(4, 4, 0), go.transform.position);
+
+		for (int frame = 0; frame < 26; ++frame)
+		{
+			Host.Step();
+			var at = go.transform.position;
+			Assert.Equal(1 + 0.75f * at.x, at.y, 3);
+		}
+		Assert.Equal(new Vector3(0, 1, 0), go.transform.position);
+	}
 }
