@@ -254,7 +254,9 @@ public class PlatformController : MonoBehaviourExt {
             // sits on top of the platform; only the first such contact moves it.
             if ( dot < -0.9f ) {
                 Rigidbody object_rb = collision.collider.attachedRigidbody;
-                object_rb.MovePosition( object_rb.position + platformMove );
+                if ( object_rb != null ) {
+                    object_rb.MovePosition( object_rb.position + platformMove );
+                }
                 
                 break;
             }
@@ -277,7 +279,9 @@ public class PlatformController : MonoBehaviourExt {
             float dot = Vector2.Dot( Vector2.up, contact.normal );
             if ( dot < -0.9f ) {
                 Rigidbody2D object_rb = collision.collider.attachedRigidbody;
-                object_rb.MovePosition( object_rb.position + (Vector2) platformMove );
+                if ( object_rb != null ) {
+                    object_rb.MovePosition( object_rb.position + (Vector2) platformMove );
+                }
                 
                 break;
             }

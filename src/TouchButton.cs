@@ -27,7 +27,8 @@ public class TouchButton : MonoBehaviourExt, IPointerDownHandler, IPointerUpHand
 
 	public void OnPointerUp(PointerEventData eventData)
 	{
-		vButton.IsDown = false;
+		if (null != vButton)
+			vButton.IsDown = false;
 		if (null != Animator) 
 		{
 			Animator.SetBool ("Pressed", false);
@@ -40,7 +41,8 @@ public class TouchButton : MonoBehaviourExt, IPointerDownHandler, IPointerUpHand
 
 	public void OnPointerDown(PointerEventData eventData)
 	{
-		vButton.IsDown = true;
+		if (null != vButton)
+			vButton.IsDown = true;
 		if (null != Animator) 
 		{
 			Animator.SetBool ("Pressed", true);

@@ -132,8 +132,10 @@ public class TouchJoystick : MonoBehaviourExt, IPointerDownHandler, IPointerUpHa
 			offset /= offsetMag;
 		}
 
-		xAxis.Value = offset.x * Scale.x;
-		yAxis.Value = offset.y * Scale.y;
+		if( null != xAxis )
+			xAxis.Value = offset.x * Scale.x;
+		if( null != yAxis )
+			yAxis.Value = offset.y * Scale.y;
 	}
 
 	private bool ContainsPoint( PointerEventData data )
@@ -180,8 +182,8 @@ public class TouchJoystick : MonoBehaviourExt, IPointerDownHandler, IPointerUpHa
 		{
 			UpdatePosition( Joystick.transform, eventData.position );
 			// The knob follows the pointer everywhere, but the axes update only while the pointer
-			// is inside the rect.
-			if(!ContainsPoint(eventData) )
+			// is inside the rect, measured from the background.
+			if(!ContainsPoint(eventData) || null == Background )
 				return;
 			SyncVirtualAxis( Background.transform, Joystick.transform );
 			RecenterPosition( Background.transform, Joystick.transform );
@@ -196,7 +198,7 @@ public class TouchJoystick : MonoBehaviourExt, IPointerDownHandler, IPointerUpHa
 		if( null != Joystick )
 		{
 			UpdatePosition( Joystick.transform, eventData.position );
-			if(!ContainsPoint(eventData) )
+			if(!ContainsPoint(eventData) || null == Background )
 				return;
 			SyncVirtualAxis( Background.transform, Joystick.transform );
 			RecenterPosition( Background.transform, Joystick.transform );
@@ -215,9 +217,9 @@ public class TouchJoystick : MonoBehaviourExt, IPointerDownHandler, IPointerUpHa
 
 	public void OnPointerUp(PointerEventData eventData)
 	{
-		// Checked before DeactivateJoystick clears isDragging. A release that never began a drag
-		// queues a single action press.
-		if (!isDragging && (Time.time - PointerDownTime) < 200)
+		// Checked before DeactivateJoystick clears isDragging. A release within 0.2 s that never
+		// began a drag queues a single action press.
+		if (!isDragging && (Time.time - PointerDownTime) < 0.2f)
 			InvokeActionButton = true;
 		DeactivateJoystick ();
 	}

@@ -133,11 +133,12 @@ public class VirtualInput : MonoBehaviourExt
 	}
 
 	/// <summary>
-	/// true removes the keyboard and mouse sources; false registers new source objects for them.
+	/// true removes the keyboard and mouse sources; false registers new source objects for them
+	/// when they are off.
 	/// </summary>
 	public void SetDisableSystemInput( bool value )
 	{
-		if(!value)
+		if(!value && null == MoveH)
 			RegisterSystemInput ();
 		if (value)
 			UnregisterSystemInput ();

@@ -21,16 +21,17 @@ public class InputTests : SceneTest
 		VirtualInput.UnregisterAxis(touch);
 	}
 
-	static TouchJoystick Joystick()
+	static TouchJoystick Joystick(string nameYAxis = "MoveVertical", bool background = true)
 	{
 		var go = new GameObject("TouchJoystick", typeof(RectTransform));
 		((RectTransform)go.transform).sizeDelta = new Vector2(1000, 1000);
 		go.SetActive(false);
 		var stick = go.AddComponent<TouchJoystick>();
 		stick.NameXAxis = "MoveHorizontal";
-		stick.NameYAxis = "MoveVertical";
+		stick.NameYAxis = nameYAxis;
 		stick.NameAction = "Jump";
-		stick.Background = new GameObject("Background", typeof(RectTransform));
+		if (background)
+			stick.Background = new GameObject("Background", typeof(RectTransform));
 		stick.Joystick = new GameObject("Knob", typeof(RectTransform));
 		go.SetActive(true);
 		return stick;
@@ -76,6 +77,20 @@ public class InputTests : SceneTest
 			presses += VirtualInput.GetButtonDown("jump") ? 1 : 0;
 		}
 		Assert.Equal(1, presses);
+
+		// A horizontal-only stick, with no Y axis name, and a knob without a background.
+		TouchJoystick horizontal = Joystick(null);
+		horizontal.LockYAxis = true;
+		Press(horizontal, 100, 100);
+		horizontal.OnBeginDrag(At(150, 100));
+		Assert.Equal(new Vector2(0.5f, 0), Axes());
+		horizontal.OnPointerUp(At(150, 100));
+		Assert.Equal(Vector2.zero, Axes());
+		TouchJoystick knobOnly = Joystick(background: false);
+		Press(knobOnly, 100, 100);
+		knobOnly.OnBeginDrag(At(150, 100));
+		knobOnly.OnDrag(At(160, 100));
+		Assert.Equal(new Vector3(160, 100, 0), knobOnly.Joystick.transform.position);
 	}
 
 	[Fact]
@@ -105,6 +120,11 @@ public class InputTests : SceneTest
 		Assert.True(VirtualInput.GetButtonDown("fire"));
 		button.OnPointerUp(At(0, 0));
 		Assert.False(VirtualInput.GetButtonDown("fire"));
+
+		// A button with no action name still presses and releases.
+		var unnamed = go.AddComponent<TouchButton>();
+		unnamed.OnPointerDown(At(0, 0));
+		unnamed.OnPointerUp(At(0, 0));
 	}
 
 	void PressDashCombo(PlayerBaseController player, int gapFrames)

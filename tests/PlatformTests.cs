@@ -27,8 +27,10 @@ public class PlatformTests : SceneTest
 		Assert.Equal(new Vector3(2, 0, 5), go.transform.position);
 		Assert.Equal(new Vector3(2, 0, 0), rider.transform.position);
 
+		// A ceiling without a body touched from below is left where it is.
+		var ceiling = new Collision(Ground.GetComponent<BoxCollider>(), new ContactPoint(new Vector3(0, -1, 0)));
 		for (int frame = 0; frame < 60; ++frame)
-			Host.Step();
+			Host.Step(() => go.SendMessage("OnCollisionStay", ceiling));
 		Assert.Equal(new Vector3(10, 0, 5), go.transform.position);
 	}
 
@@ -63,6 +65,10 @@ public class PlatformTests : SceneTest
 			Host.Step(() => go.SendMessage("OnCollisionStay2D", onTop));
 		Assert.Equal(new Vector3(0, 2, 0), go.transform.position);
 		Assert.Equal(new Vector3(0, 2, 0), rider.transform.position);
+
+		var ceiling = new Collision2D(Ground.GetComponent<BoxCollider2D>(), new ContactPoint2D(new Vector2(0, -1)));
+		Host.Step(() => go.SendMessage("OnCollisionStay2D", ceiling));
+		Assert.Equal(Vector3.zero, Ground.transform.position);
 	}
 
 	[Fact]
