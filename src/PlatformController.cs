@@ -121,12 +121,12 @@ public class PlatformController : MonoBehaviourExt {
 
         Vector3 closestWSPointOnPath;
         Quaternion pathRotation;
-        float distAlongPath;
+        float distFromPath;
 
-        GetClosestWSPointOnPath( platformWSPos, out closestWSPointOnPath, out pathRotation, out distAlongPath );
+        GetClosestWSPointOnPath( platformWSPos, out closestWSPointOnPath, out pathRotation, out distFromPath );
 
         // If we have drifted significantly from the path, move back towards it
-        if ( distAlongPath > 0.5f ) {
+        if ( distFromPath > 0.5f ) {
 
             distVector = closestWSPointOnPath - platformWSPos;
             distMagnitude = distVector.magnitude;

@@ -46,10 +46,10 @@ public class Player3rdPersonController : PlayerBaseController {
 			// Clamp rotation relative to base rotation
 			Rotation = ClampRotation( Rotation, MinRotation, MaxRotation );
 			
-			Quaternion q2 = Quaternion.AngleAxis( Rotation.x, Vector3.up );
-			Quaternion q3 = Quaternion.AngleAxis( Rotation.y, Vector3.left );
-			viewRot = RotationBase * q2 * q3;
-			baseTransform.localRotation = RotationBase * q2;
+			Quaternion xRot = Quaternion.AngleAxis( Rotation.x, Vector3.up );
+			Quaternion yRot = Quaternion.AngleAxis( Rotation.y, Vector3.left );
+			viewRot = RotationBase * xRot * yRot;
+			baseTransform.localRotation = RotationBase * xRot;
 			
 		} else {
 			
@@ -97,9 +97,9 @@ public class Player3rdPersonController : PlayerBaseController {
             }
         }
 
-        float jumpForce;
-        if ( CheckJump( out jumpForce ) ) {
-            baseBody.velocity = CalculateJumpVelocity( baseBody.velocity, jumpForce );
+        float jumpHeight;
+        if ( CheckJump( out jumpHeight ) ) {
+            baseBody.velocity = CalculateJumpVelocity( baseBody.velocity, jumpHeight );
             // Detach adds a push from the surface on jumping.
             baseBody.velocity += Detach( baseTransform.rotation, new Vector2( -0.25f, 0 ) );
         }

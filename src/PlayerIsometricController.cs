@@ -46,14 +46,14 @@ public class PlayerIsometricController : PlayerBaseController
         var combinedRot = RotationBase * xRot * yRot;
 
         var cameraForward = combinedRot * Vector3.forward;
-        var cameraLeft = combinedRot * Vector3.right;
-        var cameraPos = cameraForward * CameraOffset.z + Vector3.up * CameraOffset.y + cameraLeft * CameraOffset.x;
+        var cameraRight = combinedRot * Vector3.right;
+        var cameraPos = cameraForward * CameraOffset.z + Vector3.up * CameraOffset.y + cameraRight * CameraOffset.x;
 
         CameraTransform.localPosition = baseTransform.localPosition + cameraPos;
 		// With a zero offset, the look direction would be undefined, so the camera rotation is
 		// left as it is.
 		if(Vector3.zero != cameraPos) {
-			var lookAt = baseTransform.localPosition + (cameraLeft * CameraLookOffset) - CameraTransform.localPosition;
+			var lookAt = baseTransform.localPosition + (cameraRight * CameraLookOffset) - CameraTransform.localPosition;
 			lookAt.Normalize();
 			CameraTransform.localRotation = Quaternion.LookRotation(lookAt);
 		}

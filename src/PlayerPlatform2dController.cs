@@ -40,10 +40,10 @@ public class PlayerPlatform2dController : PlayerBaseController
 		Rotation = ClampRotation( Rotation, MinRotation, MaxRotation );
 
 		// 3rd person camera control
-		Quaternion rotation  = Quaternion.AngleAxis( Rotation.x, Vector3.up);
-		Quaternion rotation2 = Quaternion.AngleAxis( Rotation.y, Vector3.left);
+		Quaternion xRot = Quaternion.AngleAxis( Rotation.x, Vector3.up);
+		Quaternion yRot = Quaternion.AngleAxis( Rotation.y, Vector3.left);
 
-		Quaternion camera_rot = RotationBase * rotation * rotation2;
+		Quaternion camera_rot = RotationBase * xRot * yRot;
 
 		Vector3 forwardDelta = (camera_rot * Vector3.forward);
 		Vector3 rightDelta   = (camera_rot * Vector3.right);
@@ -103,10 +103,10 @@ public class PlayerPlatform2dController : PlayerBaseController
 			}
 		}
 
-		float jumpSpeed;
-		if( CheckJump(out jumpSpeed) )
+		float jumpHeight;
+		if( CheckJump(out jumpHeight) )
 		{
-			baseBody2D.velocity = CalculateJumpVelocity( baseBody2D.velocity, jumpSpeed );
+			baseBody2D.velocity = CalculateJumpVelocity( baseBody2D.velocity, jumpHeight );
 			baseBody2D.velocity += (Vector2)Detach( baseTransform.rotation, new Vector2( -0.25f, 0f) );
 		}
 
