@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Third-person variant: the camera orbits around the player, and motion is driven by a rigidbody
+/// Overhead variant: the camera orbits around the player, and motion is driven by a rigidbody
 /// with custom gravity.
 /// </summary>
 [RequireComponent(typeof(Rigidbody))]

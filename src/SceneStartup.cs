@@ -37,8 +37,8 @@ public class SceneStartup : MonoBehaviourExt
 
 		if(null != TouchToggle)
 		{
-			Toggle menuToggle = TouchToggle.GetComponent<Toggle>();
-			menuToggle.isOn = EnableTouchControls; //Enable Touch depending on Platform
+			Toggle touchToggle = TouchToggle.GetComponent<Toggle>();
+			touchToggle.isOn = EnableTouchControls; //Enable Touch depending on Platform
 		}
 	}
 
