@@ -1,10 +1,10 @@
 using UnityEngine;
 
+/// <summary>
+/// First-person controller: the body yaws with the view while the camera also pitches.
+/// </summary>
 [RequireComponent( typeof( Rigidbody ) )]
 public class Player1stPersonController : PlayerBaseController {
-    /// <summary>
-    /// First-person controller: the body yaws with the view while the camera also pitches.
-    /// </summary>
     [Group( "Camera Settings" )]
     public Vector3 CameraOffset = new Vector3( 0, 0, 0 );
     [Group( "Camera Settings" )]
